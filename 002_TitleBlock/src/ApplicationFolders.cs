@@ -12,8 +12,7 @@ namespace TitleBlock
             get
             {
                 string myCodebase = Assembly.GetExecutingAssembly().GetName().CodeBase;
-                int pos = myCodebase.ToLower().IndexOf("file:///");
-                if (pos >= 0) myCodebase = myCodebase.Substring(pos + 8, myCodebase.Length - (pos + 8));
+                myCodebase = new System.Uri(myCodebase).LocalPath;
                 // Returns the folder holding the assembly, not the assembly file.
                 return Path.GetDirectoryName(myCodebase);
             }

@@ -1496,12 +1496,12 @@ namespace TitleBlock
 
 				PwBridge.DialogReturnCode result = PwBridge.CreateDocumentWithDialogV2(ref modifiedURI, ref microsoftRepositoryId, ref aadocItemId);
 				// Handle failure
-				if (result == PwBridge.DialogReturnCode.FAILURE || result == PwBridge.DialogReturnCode.USER_CANCEL)
+				if (result == PwBridge.DialogReturnCode.Abort || result == PwBridge.DialogReturnCode.Cancel)
 				{
 					Program.microstation.MessageCenter.AddMessage("Failed to create a new project (CreateDocumentWithDialog).", "", MsdMessageCenterPriority.msdMessageCenterPriorityError, false);
 					return false;
 				}
-				if (result != PwBridge.DialogReturnCode.SUCCESS)
+				if (result != PwBridge.DialogReturnCode.Success)
 				{
 					return false;
 				}

@@ -74,7 +74,7 @@ namespace TitleBlock
 
         public static ApplicationLogger log;
 
-        public MainUC mainWindow;
+        public object mainWindow;
 
         public void LoadMain()
         {

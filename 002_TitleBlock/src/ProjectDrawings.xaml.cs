@@ -22,11 +22,8 @@ using Bentley.ECObjects.Instance;
 using Bentley.DgnPlatformNET.Elements;
 using pwbridge.net;
 using TitleBlock.Utility;
-using TitleBlock.Project.Transitionary.CsvExtraction;
-using Point3d = Bentley.DgnPlatformNET.DPoint3d;
-using Bentley.DgnPlatformNET.Extensions;
+using TitleBlock.Project.Transitionary;
 using Bentley.ECObjects.Schema;
-using static Bentley.DgnPlatformNET.Elements.DrawableElement;
 
 namespace TitleBlock
 {

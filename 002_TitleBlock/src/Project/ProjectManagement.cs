@@ -175,7 +175,7 @@ namespace TitleBlock.Project
         /// <summary>
         /// The backup receives the active project's data and is written before the main project.
         /// </summary>
-        public static void WriteActiveProject(bool writeBackup)
+        public static void WriteActiveProject(bool writeBackup = true)
         {
             if (writeBackup && IsActiveProjectBackupValid())
                 TitleBlockProjectData.WriteToFile(ActiveProjectBackup.LocalPath, ActiveProject.Data);

@@ -63,4 +63,124 @@ namespace TitleBlock.Xml {
             }
         }
     }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    public class ApplicationSettingsSchema {
+
+        private List<ApplicationSettingsSchemaView> viewField;
+
+        private string nameField;
+
+        private string libraryField;
+
+        private string categoryField;
+
+        [System.Xml.Serialization.XmlElementAttribute("View")]
+        public List<ApplicationSettingsSchemaView> View {
+            get {
+                return this.viewField;
+            }
+            set {
+                this.viewField = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string name {
+            get {
+                return this.nameField;
+            }
+            set {
+                this.nameField = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string library {
+            get {
+                return this.libraryField;
+            }
+            set {
+                this.libraryField = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string category {
+            get {
+                return this.categoryField;
+            }
+            set {
+                this.categoryField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    public class ApplicationSettingsSchemaView {
+
+        private List<string> fieldNameField;
+
+        private string nameField;
+
+        [System.Xml.Serialization.XmlElementAttribute("FieldName")]
+        public List<string> FieldName {
+            get {
+                return this.fieldNameField;
+            }
+            set {
+                this.fieldNameField = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string name {
+            get {
+                return this.nameField;
+            }
+            set {
+                this.nameField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    public class ApplicationSettingsGARTATORSectionNames {
+
+        private List<string> sectionNameField;
+
+        [System.Xml.Serialization.XmlElementAttribute("SectionName")]
+        public List<string> SectionName {
+            get {
+                return this.sectionNameField;
+            }
+            set {
+                this.sectionNameField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    public class ApplicationSettingsHelpFileName {
+
+        private string nameField;
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string name {
+            get {
+                return this.nameField;
+            }
+            set {
+                this.nameField = value;
+            }
+        }
+    }
 }

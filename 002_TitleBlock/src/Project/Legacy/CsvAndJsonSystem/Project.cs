@@ -1,6 +1,5 @@
 using Bentley.ECObjects.Instance;
 using Bentley.ECObjects.Schema;
-using Bentley.ECObjects.XML;
 using Bentley.Interop.MicroStationDGN;
 using Newtonsoft.Json;
 using pwbridge.net;

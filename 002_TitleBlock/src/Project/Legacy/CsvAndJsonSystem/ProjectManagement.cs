@@ -2,7 +2,6 @@ using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.DgnEC;
 using Bentley.ECObjects.Instance;
 using Bentley.ECObjects.Schema;
-using Bentley.ECObjects.XML;
 using Bentley.Interop.MicroStationDGN;
 using Microsoft.Win32;
 using Newtonsoft.Json;
