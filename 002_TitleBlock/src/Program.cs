@@ -9,7 +9,7 @@ using TitleBlock.Properties;
 
 namespace TitleBlock
 {
-    [AddIn(MdlTaskID = "TitleBlock")]
+    [AddIn(MdlTaskID = "TitleBlock", KeyinTree = "TitleBlock.commands.xml")]
     public sealed class Program : AddIn
     {
         #region Constructor
