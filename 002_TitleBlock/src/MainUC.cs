@@ -647,7 +647,8 @@ namespace TitleBlock
 
 		/// <summary>
 		/// The committed text reaches the bound view through the grid's own binding; this handler
-		/// only flags the project as modified. Editors that are not a TextBox return before that.
+		/// writes the edit into the backup and flags the project as modified. Editors that are not
+		/// a TextBox return before that.
 		/// </summary>
 		private void dgvSheet_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
 		{
@@ -670,6 +671,7 @@ namespace TitleBlock
 					return;
 				}
 				string editText = columnEdit.Text;
+				WriteModifiedCellToBackupFiles(row, col, editText);
 
 				//we are about to change things, mark the project as modified
 				SetModifiedState();

@@ -345,7 +345,7 @@ namespace TitleBlock
                     }
                     else if (projDgn.GetMode() != ProjectManagement.GetActiveProject().GetMode())
                     {
-                        if (projDgn.GetMode() == ProjectMode.Type.None)
+                        if (projDgn.GetMode() == ProjectMode.Type.FileSystem)
                         {
                             AddError(entry.Path, $"Mixed mode is not supported. DGN has a local file path while the project has a ProjectWise path.");
                         }
@@ -629,7 +629,7 @@ namespace TitleBlock
             var projectMode = ProjectMode.GetFromFileSpec();
             switch (projectMode)
             {
-                case ProjectMode.Type.None:
+                case ProjectMode.Type.FileSystem:
                     OpenFilesFromWindows();
                     break;
                 case ProjectMode.Type.ProjectWise:
