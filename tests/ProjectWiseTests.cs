@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using pwbridge.net;
+using TitleBlock.Project;
+using TitleBlock.ProjectWise;
+using Xunit;
+
+namespace TitleBlock.Tests
+{
+    /// <summary>ProjectWise through pwbridge.net and the stand-in bridge, in a datasource of its own.</summary>
+    public class ProjectWiseTests
+    {
+        readonly string datasource = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        readonly string workdir;
+
+        public ProjectWiseTests()
+        {
+            workdir = datasource + "-work";
+            Directory.CreateDirectory(Path.Combine(datasource, "Documents", "Alpha"));
+            Environment.SetEnvironmentVariable("PW_DATASOURCE", datasource);
+            Environment.SetEnvironmentVariable("PW_WORKDIR", workdir);
+        }
+
+        string Uri(string name) => "pw://localhost:" + Path.GetFileName(datasource) + "/Documents/Alpha/" + name;
+
+        string ServerFile(string name) => Path.Combine(datasource, "Documents", "Alpha", name);
+
+        void CreateProject(string name)
+        {
+            ProjectManagement.SetActiveProject(Uri(name), new ProjectFileParameters { CreateDocumentIfDoesNotExist = true });
+            ProjectManagement.GetActiveProjectData().ActiveSchema = "RoadwayTitleBlock";
+            ProjectManagement.WriteActiveProject();
+        }
+
+        [Fact]
+        public void InitializesAndDescribesAFailedCall()
+        {
+            Assert.True(ProjectWiseManagement.InitializeSupport(false));
+            Assert.Equal(-1, PwBridge.GetProjectIdByNamePath(@"Alpha\Missing\"));
+            Assert.Equal("[2]\nProject not found.\nAlpha/Missing\n", PwBridge.ErrorMessage());
+        }
+
+        [Fact]
+        public void ProjectIsMadeFromTheTemplateCheckedOutAndCheckedIn()
+        {
+            var refused = new TitleBlockProjectFile(Uri("p.tbproj"));
+            Assert.False(refused.IsValid);
+            Assert.StartsWith("The document does not appear to exist", refused.LastExceptionMessage);
+
+            CreateProject("p.tbproj");
+            Assert.True(ProjectManagement.IsActiveProjectValid());
+            Assert.Equal(Path.Combine(workdir, "Alpha", "p.tbproj"), ProjectManagement.GetActiveProject().LocalPath);
+            Assert.True(ProjectManagement.IsActiveProjectBackupValid());
+            Assert.True(File.Exists(ServerFile("p.tbproj.tbkp")));
+            Assert.Equal("", TitleBlockProjectData.ReadFromFile(ServerFile("p.tbproj")).ActiveSchema);
+
+            Assert.True(ProjectManagement.TryCloseActiveProject(true));
+            Assert.Equal("RoadwayTitleBlock", TitleBlockProjectData.ReadFromFile(ServerFile("p.tbproj")).ActiveSchema);
+            Assert.Equal("RoadwayTitleBlock", TitleBlockProjectData.ReadFromFile(ServerFile("p.tbproj.tbkp")).ActiveSchema);
+            Assert.True(ProjectCommon.TryGetDocumentIdsFromUri(Uri("p.tbproj.tbkp"), out var proj, out var doc));
+            Assert.False(PwBridge.IsDocumentCheckedOutToMe(proj, doc));
+
+            var mixed = new TitleBlockProjectData();
+            mixed.Tables.Add(ProjectFileTests.Table("/tmp/a.dgn"));
+            TitleBlockProjectData.WriteToFile(ServerFile("mixed.tbproj"), mixed);
+            var project = new TitleBlockProjectFile(Uri("mixed.tbproj"));
+            Assert.False(project.IsValid);
+            Assert.StartsWith("Mode mixing", project.LastExceptionMessage);
+        }
+
+        [Fact]
+        public void UpdateServerCopyKeepsTheProjectCheckedOut()
+        {
+            CreateProject("p.tbproj");
+
+            // As MainUC.UpdateServerCopyMenuItem_Click does it.
+            Assert.True(ProjectCommon.TryGetDocumentIdsFromUri(ProjectManagement.GetActiveProject().SourcePath, out int doc_id, out int repo));
+            Assert.True(PwBridge.RefreshDocumentServerCopy(doc_id, repo));
+
+            Assert.Equal("RoadwayTitleBlock", TitleBlockProjectData.ReadFromFile(ServerFile("p.tbproj")).ActiveSchema);
+            Assert.True(PwBridge.IsDocumentCheckedOutToMe(doc_id, repo));
+            ProjectManagement.TryCloseActiveProject(true);
+        }
+
+        [Fact]
+        public void DrawingsAreCheckedOutAndOnlyTheirHolderChecksThemIn()
+        {
+            File.WriteAllText(ServerFile("a.dgn"), "drawing");
+            var dgn = new ProjectDgn(Uri("a.dgn"));
+            Assert.True(dgn.IsValid);
+            Assert.Equal("drawing", File.ReadAllText(dgn.LocalPath));
+
+            Assert.True(ProjectCommon.TryGetDocumentIdsFromUri(Uri("a.dgn"), out var proj, out var doc));
+            Assert.True(PwBridge.IsDocumentCheckedOutToMe(proj, doc));
+            Assert.True(PwBridge.DocumentCheckIn(proj, doc));
+            Assert.False(PwBridge.DocumentCheckIn(proj, doc));
+        }
+    }
+}
