@@ -6,10 +6,10 @@
  * Mono marshals them: CharSet.Unicode strings are UTF-16 (uint16_t), bool is a 4-byte int,
  * ref StringBuilder arrives as uint16_t**, ref IntPtr as void**, string[] as uint16_t*[].
  *
- * The datasource is a folder (PW_DATASOURCE, default $TMPDIR/pwdatasource): its Documents/
+ * The datasource is a folder (PW_DATASOURCE, default pwdatasource in the temp folder): its Documents/
  * subfolders are the projects and their files the documents. Ids, check-outs and applications
  * are kept in the datasource's file .pwbridge, so they survive a restart. A check-out copies the
- * document into the working directory (PW_WORKDIR, default $TMPDIR/pwworkdir). A document's URI is
+ * document into the working directory (PW_WORKDIR, default pwworkdir in the temp folder). A document's URI is
  * pw://localhost:<datasource>/Documents/<folder path>/<name>. Sign-in is not rebuilt: the current
  * OS user is signed in. Dialogs are console stand-ins: they ask on standard error and read the
  * answer from standard input, where an empty line or the end of input cancels.
