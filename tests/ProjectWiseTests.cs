@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
 using pwbridge.net;
 using TitleBlock.Project;
 using TitleBlock.ProjectWise;
@@ -80,6 +83,59 @@ namespace TitleBlock.Tests
             Assert.Equal("RoadwayTitleBlock", TitleBlockProjectData.ReadFromFile(ServerFile("p.tbproj")).ActiveSchema);
             Assert.True(PwBridge.IsDocumentCheckedOutToMe(doc_id, repo));
             ProjectManagement.TryCloseActiveProject(true);
+        }
+
+        [Fact]
+        public void ANewDocumentIsRenamedAndFoundByItsUri()
+        {
+            // As MainUC.NewProject_ProjectWise does once its dialog has made the document.
+            Directory.CreateDirectory(ServerFile("Sub Folder"));
+            int projectId = PwBridge.GetProjectIdByNamePath(@"Alpha\Sub Folder\");
+            int documentId = PwBridge.CreateNewDocument(projectId, TitleBlockProjectFile.TemplateTbprojPath, "north", "");
+            Assert.True(PwBridge.ModifyDocument(projectId, documentId, null, "north.tbproj", null));
+            IntPtr item = IntPtr.Zero;
+            PwBridge.AllocateAADOC_Item(documentId, projectId, ref item);
+            Assert.True(PwBridge.GetURIFromDocument(item, out var uri));
+            PwBridge.FreeAADOC_Item(item);
+
+            Assert.Equal(Uri("Sub&space;Folder/north.tbproj"), uri);
+            Assert.True(new TitleBlockProjectFile(uri.Replace("&space;", " ")).IsValid);
+            Assert.True(PwBridge.CopyDocument(projectId, documentId, projectId, "south.tbproj") > 0);
+            Assert.True(PwBridge.DocumentExistsByName(projectId, "south.tbproj"));
+        }
+
+        [DllImport("libc")] static extern int pipe(int[] fds);
+        [DllImport("libc")] static extern int dup(int fd);
+        [DllImport("libc")] static extern int dup2(int fd, int target);
+        [DllImport("libc")] static extern int write(int fd, byte[] data, IntPtr count);
+        [DllImport("libc")] static extern int close(int fd);
+
+        /// <summary>Runs a console dialog of the bridge with the answer on its standard input.</summary>
+        static T Answer<T>(string answer, Func<T> dialog)
+        {
+            var fds = new int[2];
+            var bytes = Encoding.UTF8.GetBytes(answer);
+            pipe(fds);
+            write(fds[1], bytes, (IntPtr)bytes.Length);
+            close(fds[1]);
+            int stdin = dup(0);
+            dup2(fds[0], 0);
+            try { return dialog(); }
+            finally { dup2(stdin, 0); close(stdin); close(fds[0]); }
+        }
+
+        [Fact]
+        public void SelectionDialogsListTheChosenDocumentsOrCancel()
+        {
+            File.WriteAllText(ServerFile("a.dgn"), "");
+            File.WriteAllText(ServerFile("b.dgn"), "");
+            var files = new List<string> { "kept.dgn" };
+
+            // As ProjectDrawings.OpenFilesFromProjectWise asks for drawings; an unknown URI is asked again.
+            Assert.True(Answer(Uri("a.dgn") + "\n" + Uri("missing.dgn") + "\n" + Uri("b.dgn") + "\n\n", () => PwBridge.SelectDocumentsWithDialog(files)));
+            Assert.Equal(new[] { "kept.dgn", Uri("a.dgn"), Uri("b.dgn") }, files);
+            Assert.False(Answer("\n", () => PwBridge.SelectDocumentsWithDialog(files)));
+            Assert.Equal(3, files.Count);
         }
 
         [Fact]
