@@ -314,13 +314,14 @@ static void load(void)
         }
     }
     if (f) fclose(f);
+    int kept = nprojects + ndocuments;
     scan("");
-    int np = 0, nd = 0;
+    int scanned = nprojects + ndocuments, np = 0, nd = 0;
     for (int i = 0; i < nprojects; i++) if (projects[i].seen) projects[np++] = projects[i];
     nprojects = np;
     for (int i = 0; i < ndocuments; i++) if (documents[i].seen && project_by_id(documents[i].proj)) documents[nd++] = documents[i];
     ndocuments = nd;
-    save();
+    if (scanned != kept || nprojects + ndocuments != scanned) save();
 }
 
 static Project *find_project(int id)
@@ -511,6 +512,18 @@ static int create_with_dialog(const char *source, Document **created)
         return *created ? DIALOG_SUCCESS : DIALOG_ABORT;
     }
     return DIALOG_CANCEL;
+}
+
+/* A string array of the URIs of documents or projects. */
+static wchar16 **uri_strings(const Ref *refs, int count, int encode_spaces)
+{
+    wchar16 **texts = new_array(count, sizeof(wchar16 *));
+    for (int i = 0; i < count; i++) {
+        char uri[MAXPATH];
+        make_uri(&refs[i], uri, encode_spaces);
+        texts[i] = new_utf16(uri);
+    }
+    return texts;
 }
 
 /* ---------- exports: session ---------- */
@@ -914,13 +927,7 @@ EXPORT int PWMonikersToStrings(void **monikers, int count, void **strings)
     Ref *array = monikers ? *monikers : NULL;
     if (!array) return 0;
     load();
-    wchar16 **texts = new_array(count, sizeof(wchar16 *));
-    for (int i = 0; i < count; i++) {
-        char uri[MAXPATH];
-        make_uri(&array[i], uri, 1);
-        texts[i] = new_utf16(uri);
-    }
-    *strings = texts;
+    *strings = uri_strings(array, count, 1);
     return 1;
 }
 
@@ -971,14 +978,8 @@ EXPORT int PWSelectDocumentsDialog(int *count, void **strings)
     Ref *refs;
     *count = ask_documents("Document URI", &refs, 1 << 20);
     if (!*count) return 0;
-    wchar16 **texts = new_array(*count, sizeof(wchar16 *));
-    for (int i = 0; i < *count; i++) {
-        char uri[MAXPATH];
-        make_uri(&refs[i], uri, 0);
-        texts[i] = new_utf16(uri);
-    }
+    *strings = uri_strings(refs, *count, 0);
     free(refs);
-    *strings = texts;
     return 1;
 }
 
