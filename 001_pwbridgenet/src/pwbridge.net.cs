@@ -78,7 +78,7 @@ namespace pwbridge.net
         public static String ErrorMessage()
         {
             // Formats the last error as "[id]", then message and detail, each on its own line.
-            String msg = String.Format("[{0}]\n{1}\n{2}\n", Marshal.PtrToStringUni(PwFunctions.PWGetLastErrorId()), Marshal.PtrToStringUni(PwFunctions.PWGetLastErrorMessage()), Marshal.PtrToStringUni(PwFunctions.PWGetLastErrorDetail()));
+            String msg = String.Format("[{0}]\n{1}\n{2}\n", PwFunctions.PWGetLastErrorId(), Marshal.PtrToStringUni(PwFunctions.PWGetLastErrorMessage()), Marshal.PtrToStringUni(PwFunctions.PWGetLastErrorDetail()));
             return msg;
         }
 

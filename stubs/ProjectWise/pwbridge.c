@@ -41,7 +41,8 @@ static Document *documents;
 static Application *applications;
 static int nprojects, ndocuments, napplications, selected_project = -1;
 static char ds_dir[MAXPATH], docs_dir[MAXPATH], work_dir[MAXPATH], db_path[MAXPATH];
-static wchar16 error_id[16], error_message[256], error_detail[MAXPATH], result_text[MAXPATH];
+static intptr_t error_id;
+static wchar16 error_message[256], error_detail[MAXPATH], result_text[MAXPATH];
 
 /* ---------- text ---------- */
 
@@ -100,9 +101,7 @@ static wchar16 *result(const char *s)
 
 static void fail(int id, const char *message, const char *detail)
 {
-    char number[16];
-    snprintf(number, sizeof number, "%d", id);
-    put_utf16(error_id, 16, number);
+    error_id = id;
     put_utf16(error_message, 256, message);
     put_utf16(error_detail, MAXPATH, detail ? detail : "");
 }
@@ -537,7 +536,7 @@ EXPORT int PWLoginDlg(void) { return 1; }
 EXPORT int PWSetIntegratedAppClassName(const wchar16 *name) { (void)name; return 1; }
 EXPORT long long PWGetCurrentUserId(void) { return me(); }
 
-EXPORT wchar16 *PWGetLastErrorId(void) { return error_id; }
+EXPORT intptr_t PWGetLastErrorId(void) { return error_id; }
 EXPORT wchar16 *PWGetLastErrorMessage(void) { return error_message; }
 EXPORT wchar16 *PWGetLastErrorDetail(void) { return error_detail; }
 
