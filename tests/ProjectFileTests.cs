@@ -1,5 +1,6 @@
 using System.IO;
 using TitleBlock.Project;
+using TitleBlock.Properties;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,14 +29,14 @@ namespace TitleBlock.Tests
         {
             var path = TempPath(".tbproj");
             File.WriteAllText(path, "{ not json");
-            var project = new TitleBlockProjectFile(path);
-            Assert.False(project.IsValid);
-            Assert.Contains("Invalid", project.LastExceptionMessage);
+            Settings.Default.ProjectFileSpec = path;
+            Assert.False(ProjectManagement.TryLoadActiveProjectFromFileSpec());
+            Assert.Contains("Invalid", ProjectManagement.LastExceptionMessage);
 
             var data = new TitleBlockProjectData();
             data.Tables.Add(Table("pw://server:datasource/Documents/A/a.dgn"));
             TitleBlockProjectData.WriteToFile(path, data);
-            project = new TitleBlockProjectFile(path);
+            var project = new TitleBlockProjectFile(path);
             Assert.False(project.IsValid);
             Assert.Contains("Mode mixing", project.LastExceptionMessage);
         }

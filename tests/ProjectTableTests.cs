@@ -49,8 +49,10 @@ namespace TitleBlock.Tests
         public void DeleteRowRemovesTheRowOfTheFileAndElement()
         {
             var table = Table("a.dgn", "b.dgn");
+            table.Fields[1].Values[1] = "1";
             Assert.False(table.RemoveRowFromProjectTable("a.dgn", "9"));
-            Assert.True(table.RemoveRowFromProjectTable("b.dgn", "2"));
+            Assert.False(table.RemoveRowFromProjectTable("c.dgn", "1"));
+            Assert.True(table.RemoveRowFromProjectTable("b.dgn", "1"));
             Assert.Equal(new[] { "a.dgn" }, table.Fields[0].Values);
             Assert.Equal(new[] { "1" }, table.Fields[1].Values);
         }

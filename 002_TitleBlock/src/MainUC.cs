@@ -160,11 +160,11 @@ namespace TitleBlock
 				if (bReload)
 				{
 					PopulateProjectSpecificData();
-
-					// Always populate schema from apps settings and not backup.
-					PopulateSectionNames();
 				}
 			}
+
+			// Always populate schema from apps settings and not backup.
+			PopulateSectionNames();
 
 			// An empty spec means no project was open and shows nothing; a failed spec is reported
 			// and cleared from the settings.
@@ -647,7 +647,7 @@ namespace TitleBlock
 
 		/// <summary>
 		/// The committed text reaches the bound view through the grid's own binding; this handler
-		/// writes the edit into the backup and flags the project as modified. Editors that are not
+		/// flags the project as modified and writes the edit into the backup. Editors that are not
 		/// a TextBox return before that.
 		/// </summary>
 		private void dgvSheet_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
@@ -671,10 +671,10 @@ namespace TitleBlock
 					return;
 				}
 				string editText = columnEdit.Text;
-				WriteModifiedCellToBackupFiles(row, col, editText);
 
 				//we are about to change things, mark the project as modified
 				SetModifiedState();
+				WriteModifiedCellToBackupFiles(row, col, editText);
 			}
 			catch (Exception loadException)
 			{
@@ -1532,7 +1532,7 @@ namespace TitleBlock
 				if (!uri.EndsWith(".tbproj"))
 				{
 					if (!PwBridge.ModifyDocument(microsoftRepositoryId, aadocItemId, null,
-						Path.GetFileName(uri) + ".tbproj", null))
+						Path.GetFileName(uri).Replace("&space;", " ") + ".tbproj", null))
 					{
 						Program.microstation.MessageCenter.AddMessage("Failed to create a new project (ModifyDocument).", "", MsdMessageCenterPriority.msdMessageCenterPriorityError, false);
 						return false;
@@ -2254,8 +2254,8 @@ namespace TitleBlock
 								DataRowView rowView = (DataRowView)cellInfo.Item;
 								if (rowView != null)
 								{
-									DataRow row = rowView.Row;
-									int rowIndex = row.Table.Rows.IndexOf(row);
+									// dt holds the view's rows in the grid's sort order.
+									int rowIndex = dgvSheet.Items.IndexOf(rowView);
 									SynchProjectCSVRow(dt, rowIndex, columnNames, classes);
 								}
 							});

@@ -91,8 +91,8 @@ namespace TitleBlock
                 Close();
             }
 
-            // Snapshot of entries already Extracted when the window opened. Their old table rows
-            // are deleted before the new rows are saved.
+            // Entries already Extracted when the window opened; Extract adds those it extracts.
+            // Their old table rows are deleted before the new rows are saved.
             ExistingProjectFileEntries = new ObservableCollection<ProjectFileEntry>();
             foreach (var x in ProjectFileEntries)
             {
@@ -499,8 +499,8 @@ namespace TitleBlock
                 }
             }
 
-            // Runs for every entry that was Extracted when the window opened, whether or not it
-            // was selected this run.
+            // Runs for every entry that was Extracted when the window opened or by an earlier
+            // run, whether or not it was selected this run.
             foreach (var entry in ProjectFileEntries)
             {
                 var isFileAlreadyExtracted = ExistingProjectFileEntries.FirstOrDefault(x => x.Path.Equals(entry.Path));
@@ -557,6 +557,13 @@ namespace TitleBlock
                 DrawingExtractor();
 
                 PopulateProjectFileTable();
+
+                // The rows this run appended are replaced by the next run, as for entries that
+                // were Extracted when the window opened.
+                foreach (var entry in ProjectFileEntries.Where(x => x.Status == ProjectStatuses.Extracted && !ExistingProjectFileEntries.Contains(x)))
+                {
+                    ExistingProjectFileEntries.Add(entry);
+                }
 
                 // Both stay disabled until the entry collection next changes.
                 ClearFiles.IsEnabled = false;

@@ -110,6 +110,7 @@ namespace TitleBlock.Project
         private static void SetActiveProjectCommon(TitleBlockProjectFile projFile)
         {
             ActiveProject = projFile;
+            LastExceptionMessage = projFile.LastExceptionMessage;
             SetActiveProject_SetupBackup();
             Settings.Default.ProjectFileSpec = projFile.SourcePath;
         }

@@ -56,7 +56,7 @@ namespace TitleBlock.Project
 
         /// <summary>
         /// Removes the row whose ElementId equals elementId and whose File value contains
-        /// dgnfilespec; returns false when there is no File column or no ElementId match.
+        /// dgnfilespec; returns false when there is no File column or no row matches both.
         /// </summary>
         public bool RemoveRowFromProjectTable(string dgnfilespec, string elementId)
         {
@@ -72,12 +72,13 @@ namespace TitleBlock.Project
             foreach (var idCol in Fields.FindAll(x => x.Name.ToLower().Equals("elementid")).ToList())
             {
                 idIndex = idCol.Values.FindIndex(id => id == elementId);
-                if (idIndex < 0) { continue; }
-                if (fileCol.Values[idIndex].Contains(dgnfilespec)) { break; }
+                while (idIndex > -1 && !fileCol.Values[idIndex].Contains(dgnfilespec))
+                {
+                    idIndex = idCol.Values.FindIndex(idIndex + 1, id => id == elementId);
+                }
+                if (idIndex > -1) { break; }
             }
 
-            // If the last ElementId column matched an id but not the file, idIndex still holds
-            // that match and that row is removed.
             if (idIndex > -1)
             {
                 for (int i = 0; i < Fields.Count; i++)
