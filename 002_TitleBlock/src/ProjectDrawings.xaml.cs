@@ -94,12 +94,14 @@ namespace TitleBlock
             // Entries already Extracted when the window opened; Extract adds those it extracts.
             // Their old table rows are deleted before the new rows are saved.
             ExistingProjectFileEntries = new ObservableCollection<ProjectFileEntry>();
-            foreach (var x in ProjectFileEntries)
+            AddExtractedToExistingEntries();
+        }
+
+        private void AddExtractedToExistingEntries()
+        {
+            foreach (var entry in ProjectFileEntries.Where(x => x.Status == ProjectStatuses.Extracted && !ExistingProjectFileEntries.Contains(x)))
             {
-                if (x.Status == ProjectStatuses.Extracted)
-                {
-                    ExistingProjectFileEntries.Add(x);
-                }
+                ExistingProjectFileEntries.Add(entry);
             }
         }
 
@@ -560,10 +562,7 @@ namespace TitleBlock
 
                 // The rows this run appended are replaced by the next run, as for entries that
                 // were Extracted when the window opened.
-                foreach (var entry in ProjectFileEntries.Where(x => x.Status == ProjectStatuses.Extracted && !ExistingProjectFileEntries.Contains(x)))
-                {
-                    ExistingProjectFileEntries.Add(entry);
-                }
+                AddExtractedToExistingEntries();
 
                 // Both stay disabled until the entry collection next changes.
                 ClearFiles.IsEnabled = false;
