@@ -7,6 +7,7 @@ using pwbridge.net;
 using TitleBlock.Project;
 using TitleBlock.ProjectWise;
 using Xunit;
+using static TitleBlock.Tests.ProjectFileTests;
 
 namespace TitleBlock.Tests
 {
@@ -41,6 +42,9 @@ namespace TitleBlock.Tests
             Assert.True(ProjectWiseManagement.InitializeSupport(false));
             Assert.Equal(-1, PwBridge.GetProjectIdByNamePath(@"Alpha\Missing\"));
             Assert.Equal("[2]\nProject not found.\nAlpha/Missing\n", PwBridge.ErrorMessage());
+            var workingDirectory = new StringBuilder(256);
+            Assert.True(PwBridge.GetWorkingDirectory(ref workingDirectory));
+            Assert.Equal(workdir, workingDirectory.ToString());
         }
 
         [Fact]
@@ -139,6 +143,24 @@ namespace TitleBlock.Tests
         }
 
         [Fact]
+        public void CreateWithDialogHandsBackANameLongerThanTheFileGiven()
+        {
+            var source = TempPath(".tbproj");
+            File.Copy(TitleBlockProjectFile.TemplateTbprojPath, source);
+            int projectId = 0, documentId = 0;
+
+            // As MainUC.NewProject_ProjectWise asks for the new project's document.
+            var fileName = new StringBuilder(source);
+            Assert.Equal(PwBridge.DialogReturnCode.Success, Answer("Alpha/a-project-name-longer-than-its-source.tbproj\n",
+                () => PwBridge.CreateDocumentWithDialogV2(ref fileName, ref projectId, ref documentId)));
+            Assert.Equal("a-project-name-longer-than-its-source.tbproj", fileName.ToString());
+
+            string name = source;
+            Assert.Equal(1, Answer("Alpha/another-project-name-longer-than-its-source.tbproj\n", () => PwBridge.CreateDocumentWithDialog(ref name, ref projectId, ref documentId)));
+            Assert.Equal("another-project-name-longer-than-its-source.tbproj", name);
+        }
+
+        [Fact]
         public void DrawingsAreCheckedOutAndOnlyTheirHolderChecksThemIn()
         {
             File.WriteAllText(ServerFile("a.dgn"), "drawing");
@@ -150,6 +172,13 @@ namespace TitleBlock.Tests
             Assert.True(PwBridge.IsDocumentCheckedOutToMe(proj, doc));
             Assert.True(PwBridge.DocumentCheckIn(proj, doc));
             Assert.False(PwBridge.DocumentCheckIn(proj, doc));
+
+            var local = new StringBuilder(256);
+            Assert.True(PwBridge.DocumentCheckOut(ref local, proj, doc));
+            Assert.Equal(dgn.LocalPath, local.ToString());
+            var copy = new StringBuilder(256);
+            Assert.True(PwBridge.DocumentCopyOut(ref copy, proj, doc));
+            Assert.Equal("drawing", File.ReadAllText(copy.ToString()));
         }
     }
 }

@@ -59,7 +59,7 @@ namespace pwbridge.net
         /// StringBuilder's capacity, or the native side can write past the buffer.
         /// </summary>
         [DllImport("pwbridge.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        internal static extern int PWCreateDocumentWithDialogV2(ref StringBuilder fileNameInOut, int fileNameLen, ref int projectId, ref int documentId);
+        internal static extern int PWCreateDocumentWithDialogV2(StringBuilder fileNameInOut, int fileNameLen, ref int projectId, ref int documentId);
 
         [DllImport("pwbridge.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int PWCreateDocumentWithDialog2(ref IntPtr filename, ref int ProjectId, ref int DocumentId);
@@ -114,13 +114,13 @@ namespace pwbridge.net
         /// cover it.
         /// </summary>
         [DllImport("pwbridge.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        internal static extern bool PWGetWorkingDirectory(ref StringBuilder StringResult, int StringResultLen);
+        internal static extern bool PWGetWorkingDirectory(StringBuilder StringResult, int StringResultLen);
 
         [DllImport("pwbridge.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        internal static extern bool PWDocumentCopyOut(ref StringBuilder workingDirectory, int projectId, int documentId);
+        internal static extern bool PWDocumentCopyOut(StringBuilder workingDirectory, int projectId, int documentId);
 
         [DllImport("pwbridge.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        internal static extern bool PWDocumentCheckOut(ref StringBuilder lworkdir, int ProjectId, int DocumentId);
+        internal static extern bool PWDocumentCheckOut(StringBuilder lworkdir, int ProjectId, int DocumentId);
 
         /// <summary>
         /// This one entry lives in a different library and sets no CharSet, so the explicit LPWStr
@@ -360,7 +360,7 @@ namespace pwbridge.net
         /// LocalDocFileName.
         /// </summary>
         [DllImport("pwbridge.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        internal static extern bool PWGUIDDocumentCheckOut(IntPtr DocGuid, string WorkingDir, ref StringBuilder LocalDocFileName, int LocalDocFileNameLength);
+        internal static extern bool PWGUIDDocumentCheckOut(IntPtr DocGuid, string WorkingDir, StringBuilder LocalDocFileName, int LocalDocFileNameLength);
         [DllImport("pwbridge.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern bool PWGUIDFreeDocument(IntPtr DocGuid, long UserId);
         /// <summary>

@@ -397,13 +397,13 @@ namespace pwbridge.net
 
         public static bool DocumentCopyOut(ref StringBuilder workingDirectory, Int32 projectId, Int32 documentId)
         {
-            return PwFunctions.PWDocumentCopyOut(ref workingDirectory, projectId, documentId);
+            return PwFunctions.PWDocumentCopyOut(workingDirectory, projectId, documentId);
         }
 
 
         public static bool DocumentCheckOut(ref StringBuilder workingDirectory, Int32 projectId, Int32 documentId)
         {
-            return PwFunctions.PWDocumentCheckOut(ref workingDirectory, projectId, documentId);
+            return PwFunctions.PWDocumentCheckOut(workingDirectory, projectId, documentId);
         }
 
         public static bool GetProjectPath(Int32 id, StringBuilder path, Int32 size)
@@ -487,6 +487,7 @@ namespace pwbridge.net
                 String str = Marshal.PtrToStringUni(strPtr);
                 strings.Add(str);
             }
+            FreeArrayStrings(docArray);
             return true;
         }
 
@@ -524,10 +525,9 @@ namespace pwbridge.net
             // chosen path; a larger existing capacity is left as is.
             if (builder.Capacity < 256)
                 builder.EnsureCapacity(256);
-            // The native call receives builder.Length, the characters currently held, not the
-            // capacity of 256 or more reserved above; the reserved room only helps if the callee
-            // writes past that length.
-            int result = PwFunctions.PWCreateDocumentWithDialogV2(ref builder, builder.Length, ref projectId, ref documentId);
+            // The native call is told the capacity reserved above, so it can write back a chosen
+            // path longer than the name passed in.
+            int result = PwFunctions.PWCreateDocumentWithDialogV2(builder, builder.Capacity, ref projectId, ref documentId);
             fileName = builder.ToString();
             return result;
 
@@ -537,7 +537,7 @@ namespace pwbridge.net
         {
             if (fileNameInOut.Capacity < 256)
                 fileNameInOut.EnsureCapacity(256);
-            int result = PwFunctions.PWCreateDocumentWithDialogV2(ref fileNameInOut, fileNameInOut.Length, ref projectId, ref documentId);
+            int result = PwFunctions.PWCreateDocumentWithDialogV2(fileNameInOut, fileNameInOut.Capacity, ref projectId, ref documentId);
             return GetDialogReturnCodeFromInt(result);
 
         }
@@ -562,7 +562,7 @@ namespace pwbridge.net
         {
             // The buffer's capacity, not its current length, is passed as the size the native call
             // may fill, so the caller sets the capacity beforehand.
-            return PwFunctions.PWGetWorkingDirectory(ref StringResult, StringResult.Capacity);
+            return PwFunctions.PWGetWorkingDirectory(StringResult, StringResult.Capacity);
         }
 
         public static long GetCurrentUserId()
@@ -586,7 +586,7 @@ namespace pwbridge.net
 
                 // A blank or whitespace-only working directory is passed as null rather than as an
                 // empty string; any other value goes through unchanged.
-                return PwFunctions.PWGUIDDocumentCheckOut(DocGuid, String.IsNullOrWhiteSpace(WorkingDir) ? null : WorkingDir, ref LocalDocResult, LocalDocResult.Capacity);
+                return PwFunctions.PWGUIDDocumentCheckOut(DocGuid, String.IsNullOrWhiteSpace(WorkingDir) ? null : WorkingDir, LocalDocResult, LocalDocResult.Capacity);
             }
 
             public static bool FreeDocument(IntPtr DocGuid, Int64 UserId)

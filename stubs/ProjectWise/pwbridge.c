@@ -4,7 +4,7 @@
  *
  * It exports the PwFunctions entries that pwbridge.net's PwBridge calls, with the signatures as
  * Mono marshals them: CharSet.Unicode strings are UTF-16 (uint16_t), bool is a 4-byte int,
- * ref StringBuilder arrives as uint16_t**, ref IntPtr as void**, string[] as uint16_t*[].
+ * a StringBuilder arrives as a uint16_t buffer, ref IntPtr as void**, string[] as uint16_t*[].
  *
  * The datasource is a folder (PW_DATASOURCE, default pwdatasource in the temp folder): its Documents/
  * subfolders are the projects and their files the documents. Ids, check-outs and applications
@@ -435,14 +435,14 @@ static int free_document(Document *d)
     return 1;
 }
 
-/* Writes the text into a ref StringBuilder's buffer of size characters (256 where the call gives none). */
-static int set_builder(wchar16 **builder, int size, const char *text)
+/* Writes the text into a StringBuilder's buffer of size characters (256 where the call gives none). */
+static int set_builder(wchar16 *builder, int size, const char *text)
 {
     wchar16 *text16 = new_utf16(text);
     int n = 0, ok;
     while (text16[n]) n++;
     ok = n < size;
-    if (ok && builder && *builder) memcpy(*builder, text16, (n + 1) * sizeof(wchar16));
+    if (ok && builder) memcpy(builder, text16, (n + 1) * sizeof(wchar16));
     else if (!ok) fail(8, "The text does not fit in the buffer.", text);
     free(text16);
     return ok;
@@ -540,7 +540,7 @@ EXPORT intptr_t PWGetLastErrorId(void) { return error_id; }
 EXPORT wchar16 *PWGetLastErrorMessage(void) { return error_message; }
 EXPORT wchar16 *PWGetLastErrorDetail(void) { return error_detail; }
 
-EXPORT int PWGetWorkingDirectory(wchar16 **builder, int length)
+EXPORT int PWGetWorkingDirectory(wchar16 *builder, int length)
 {
     folders();
     return set_builder(builder, length, work_dir);
@@ -737,7 +737,7 @@ EXPORT int PWGetApplicationIdForNOTEFiles(void) { return application_id("inp"); 
 
 /* ---------- exports: check out, copy out, check in, free, refresh, open ---------- */
 
-static int copy_out_to(wchar16 **builder, int size, int proj, int doc, const char *dir, int check_out)
+static int copy_out_to(wchar16 *builder, int size, int proj, int doc, const char *dir, int check_out)
 {
     load();
     Document *d = find_document(proj, doc);
@@ -745,8 +745,8 @@ static int copy_out_to(wchar16 **builder, int size, int proj, int doc, const cha
     return d && copy_out(d, dir, check_out, local) && set_builder(builder, size, local);
 }
 
-EXPORT int PWDocumentCheckOut(wchar16 **local, int proj, int doc) { return copy_out_to(local, 256, proj, doc, NULL, 1); }
-EXPORT int PWDocumentCopyOut(wchar16 **local, int proj, int doc) { return copy_out_to(local, 256, proj, doc, NULL, 0); }
+EXPORT int PWDocumentCheckOut(wchar16 *local, int proj, int doc) { return copy_out_to(local, 256, proj, doc, NULL, 1); }
+EXPORT int PWDocumentCopyOut(wchar16 *local, int proj, int doc) { return copy_out_to(local, 256, proj, doc, NULL, 0); }
 EXPORT int PWOpenDocument(int proj, int doc) { return copy_out_to(NULL, MAXPATH, proj, doc, NULL, 1); }
 
 EXPORT int PWIsDocCheckedOut(int proj, int doc)
@@ -856,7 +856,7 @@ EXPORT int PWGetProjectGUIDFromMoniker(Ref *moniker, void **guid)
     return 1;
 }
 
-EXPORT int PWGUIDDocumentCheckOut(Ref *guid, const wchar16 *dir16, wchar16 **local, int length)
+EXPORT int PWGUIDDocumentCheckOut(Ref *guid, const wchar16 *dir16, wchar16 *local, int length)
 {
     if (!guid) return 0;
     char *dir = dir16 ? to_utf8(dir16) : NULL;
@@ -997,13 +997,13 @@ EXPORT int PWSelectProjectID(int proj)
 }
 
 /* Creates a document from the local file named in the builder, which then holds the document's name where it fits. */
-EXPORT int PWCreateDocumentWithDialogV2(wchar16 **file, int length, int *proj, int *doc)
+EXPORT int PWCreateDocumentWithDialogV2(wchar16 *file, int length, int *proj, int *doc)
 {
     load();
-    char *source = to_utf8(*file);
+    char *source = to_utf8(file);
     Document *d = NULL;
     int code = create_with_dialog(source, &d);
-    if (d) { *proj = d->proj; *doc = d->id; set_builder(file, length + 1, d->name); }
+    if (d) { *proj = d->proj; *doc = d->id; set_builder(file, length, d->name); }
     free(source);
     return code;
 }
