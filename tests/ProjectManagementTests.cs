@@ -59,6 +59,7 @@ namespace TitleBlock.Tests
             // The next start reopens the project and offers recovery: MainUC.BackupRecoveryPrompt.
             Assert.True(ProjectManagement.TryLoadActiveProjectFromFileSpec());
             Assert.True(ProjectManagement.GetActiveProject().Data.PendingChanges);
+            Assert.Equal("edited", ProjectManagement.GetActiveProjectBackupData().Tables[0].Fields[1].Values[0]);
             TitleBlockProjectData.WriteToFile(ProjectManagement.GetActiveProject().LocalPath, ProjectManagement.GetActiveProjectBackup().Data);
             Assert.True(ProjectManagement.TryLoadActiveProjectFromFileSpec());
             ProjectManagement.GetActiveProject().Data.PendingChanges = false;

@@ -20,13 +20,14 @@ namespace TitleBlock.Tests
 
             grid.Columns.Add("Title");
             grid.Rows.Add("c.dgn", "3", "T");
+            grid.Rows.Add("d.dgn", null, "U");
             grid.Rows[0]["ElementId"] = DBNull.Value;
             table.UpdateFromDataTable(grid);
 
             Assert.Equal(new[] { "File", "ElementId", "Title" }, table.Fields.Select(f => f.Name));
-            Assert.Equal(new[] { "a.dgn", "b.dgn", "c.dgn" }, table.Fields[0].Values);
-            Assert.Equal(new[] { "", "2", "3" }, table.Fields[1].Values);
-            Assert.Equal(new[] { "", "", "T" }, table.Fields[2].Values);
+            Assert.Equal(new[] { "a.dgn", "b.dgn", "c.dgn", "d.dgn" }, table.Fields[0].Values);
+            Assert.Equal(new[] { "", "2", "3", "" }, table.Fields[1].Values);
+            Assert.Equal(new[] { "", "", "T", "U" }, table.Fields[2].Values);
         }
 
         [Fact]
@@ -60,10 +61,11 @@ namespace TitleBlock.Tests
         [Fact]
         public void ExtractionLinesBecomeFieldsAndRows()
         {
-            var csv = CsvExtraction.ExtractFromCsvLines(new List<string> { "File, Model,Title", "\"a.dgn\",Default,\"T 1\"", "b.dgn, " });
+            var csv = CsvExtraction.ExtractFromCsvLines(new List<string> { "File, Model,Title", "\"a.dgn\",Default,\"T 1\"", "b.dgn, ", "\"c, d.dgn\",Default,\"T, \"\"2\"\"\"" });
             Assert.Equal(new[] { "File", "Model", "Title" }, csv.Fields);
             Assert.Equal(new[] { "a.dgn", "Default", "T 1" }, csv.Rows[0]);
             Assert.Equal(new[] { "b.dgn", null, null }, csv.Rows[1]);
+            Assert.Equal(new[] { "c, d.dgn", "Default", "T, \"2\"" }, csv.Rows[2]);
 
             Assert.Equal("Duplicate field", Assert.Throws<Exception>(() => CsvExtraction.ExtractFromCsvLines(new List<string> { "File,File" })).Message);
             Assert.Equal("Row has more columns than there are fields",

@@ -7,6 +7,7 @@ using pwbridge.net;
 using TitleBlock.Project;
 using TitleBlock.ProjectWise;
 using Xunit;
+using Legacy = TitleBlock.Project.Legacy.CsvAndJsonSystem;
 using static TitleBlock.Tests.ProjectFileTests;
 
 namespace TitleBlock.Tests
@@ -106,6 +107,22 @@ namespace TitleBlock.Tests
             Assert.True(new TitleBlockProjectFile(uri.Replace("&space;", " ")).IsValid);
             Assert.True(PwBridge.CopyDocument(projectId, documentId, projectId, "south.tbproj") > 0);
             Assert.True(PwBridge.DocumentExistsByName(projectId, "south.tbproj"));
+        }
+
+        [Fact]
+        public void LegacyCsvProjectsGetTheirJsonBesideThemAndCheckInWhenEmpty()
+        {
+            // On disk, the missing JSON is made beside the CSV and lists the CSV's drawings.
+            var csvPath = TempPath(".csv");
+            File.WriteAllText(csvPath, "File,Model\n\"/tmp/a, b.dgn\",Default\n");
+            Assert.True(new Legacy.ProjectCsv(csvPath).OpenMatchingProjectJson(true, true, false).IsValid);
+            Assert.Equal("/tmp/a, b.dgn", Legacy.ProjectData.ReadFromFile(csvPath.Replace(".csv", "-builder.json")).Files[0].Path);
+
+            // In ProjectWise, an empty CSV has no drawings to check in.
+            File.WriteAllText(ServerFile("p.csv"), "");
+            var csv = new Legacy.ProjectCsv(Uri("p.csv"));
+            Assert.True(csv.IsValid);
+            Assert.True(csv.TryCheckInOfFileColumn());
         }
 
         [DllImport("libc")] static extern int pipe(int[] fds);

@@ -37,6 +37,11 @@ namespace TitleBlock.Tests
 
             Assert.Equal("Plan, \"North\"", read.Rows[0]["Title"]);
             Assert.Equal(DBNull.Value, read.Rows[0]["Note"]);
+
+            File.WriteAllText(path, "");
+            Assert.Empty(CSVUtilities.FromCSVFile(path).Columns);
+            File.WriteAllText(path, "Title\na\nb,c\nd\n");
+            Assert.ThrowsAny<ArgumentException>(() => CSVUtilities.FromCSVFile(path));
         }
     }
 }

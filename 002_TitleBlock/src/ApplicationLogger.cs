@@ -25,7 +25,7 @@ namespace TitleBlock
         public ApplicationLogger(string logFileName, string organizationName)
         {
             if (string.IsNullOrEmpty(logFileName))
-                throw new ArgumentNullException("Parameter logFileName cannot be null or emtpy.", "logFileName");
+                throw new ArgumentNullException("logFileName", "Parameter logFileName cannot be null or emtpy.");
 
             // logFileName is appended straight onto the logger folder, so it must bring its own
             // separator, for example "\app.log".
@@ -33,7 +33,7 @@ namespace TitleBlock
                 throw new ArgumentException(@"Parameter logFileName must have a folder separator slash \ ");
 
             if (string.IsNullOrEmpty(organizationName))
-                throw new ArgumentNullException("Parameter organizationName cannot be null or emtpy.", "organizationName");
+                throw new ArgumentNullException("organizationName", "Parameter organizationName cannot be null or emtpy.");
 
             if (!organizationName.Contains(@"\"))
                 throw new ArgumentException(@"Parameter organizationName must have a folder separator slash \ ");

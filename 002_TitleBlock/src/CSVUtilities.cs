@@ -23,8 +23,8 @@ namespace TitleBlock
                     csvParser.SetDelimiters(new string[] { "," });
                     csvParser.HasFieldsEnclosedInQuotes = true;
 
-                    // Add columns to DataTable from first row
-                    foreach (string columnName in csvParser.ReadFields())
+                    // Add columns to DataTable from first row; an empty file has none
+                    foreach (string columnName in csvParser.ReadFields() ?? new string[0])
                     {
                         DataColumn datacolumn = new DataColumn(columnName);
                         datacolumn.AllowDBNull = true;
@@ -42,8 +42,8 @@ namespace TitleBlock
                                 fieldData[i] = null;
                             }
                         }
-                        // Throws if a row has more fields than there are columns; this is caught
-                        // and the remaining rows are lost.
+                        // Throws if a row has more fields than there are columns; the exception
+                        // is logged and passed on, so no partial table is returned.
                         csvData.Rows.Add(fieldData);
                     }
                 }
@@ -51,9 +51,34 @@ namespace TitleBlock
             catch (Exception ex)
             {
                 Program.LogEx(ex);
+                throw;
             }
             return csvData;
         }
+
+        /// <summary>
+        /// Splits one line at the commas outside quotes: "a, b",c gives a, b and c, and a doubled
+        /// quote within quotes stands for one quote. A blank line gives itself as its one value.
+        /// </summary>
+        public static string[] SplitLine(string line)
+        {
+            using (TextFieldParser lineParser = new TextFieldParser(new StringReader(line)))
+            {
+                lineParser.SetDelimiters(new string[] { "," });
+                lineParser.HasFieldsEnclosedInQuotes = true;
+                lineParser.TrimWhiteSpace = false;
+                return lineParser.ReadFields() ?? new string[] { line };
+            }
+        }
+
+        /// <summary>
+        /// Quotes a value for a line that SplitLine reads, doubling its quotes: a"b becomes "a""b".
+        /// </summary>
+        public static string QuoteValue(string value)
+        {
+            return "\"" + value?.Replace("\"", "\"\"") + "\"";
+        }
+
 /// <summary>
 /// C# Read & Write to CSV File Example Using DataTable
 /// to csv from http://csharpexamples.com/c-read-write-csv-file-using-datatable/
@@ -86,6 +111,7 @@ namespace TitleBlock
             catch (Exception ex)
             {
                 Program.LogEx(ex);
+                throw;
             }
         }
     }

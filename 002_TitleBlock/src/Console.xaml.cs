@@ -19,11 +19,12 @@ namespace TitleBlock
 
         /// <summary>
         /// The window has no system title bar, so dragging the header moves the window; DragMove
-        /// requires the left mouse button to be down.
+        /// requires the left mouse button to be down, so other buttons are ignored.
         /// </summary>
         private void CustomWindowHeader_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+                this.DragMove();
         }
 
         private void ButtonClose_Click(object sender, RoutedEventArgs e)

@@ -230,11 +230,12 @@ namespace TitleBlock
 
 		/// <summary>
 		/// The window has no system title bar, so the dark strips are used to drag it. DragMove
-		/// requires the left mouse button to be down.
+		/// requires the left mouse button to be down, so other buttons are ignored.
 		/// </summary>
 		private void WpControlsStrip_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			this.DragMove();
+			if (e.ChangedButton == MouseButton.Left)
+				this.DragMove();
 		}
 
 		private void ButtonClose_Click(object sender, RoutedEventArgs e)
@@ -265,6 +266,15 @@ namespace TitleBlock
 				string txt = ((TextBox)sender).Text;
 				if (string.IsNullOrWhiteSpace(txt))
 				{
+					// A cleared search shows the rows that an earlier search hid.
+					for (int rowCount = 0; rowCount < dgvSheet.Items.Count; ++rowCount)
+					{
+						DataGridRow row = GetRow(rowCount);
+						if (row != null)
+						{
+							row.Visibility = Visibility.Visible;
+						}
+					}
 					return;
 				}
 				FilterDataGridBySearchString(txt);
@@ -1517,6 +1527,7 @@ namespace TitleBlock
 					if (!PwBridge.GetURIFromDocument(aadocItem, out uri))
 					{
 						Program.microstation.MessageCenter.AddMessage("Failed to create a new project (GetURIFromDocument).", "", MsdMessageCenterPriority.msdMessageCenterPriorityError, false);
+						PwBridge.FreeAADOC_Item(aadocItem);
 						return false;
 					}
 					return true;
@@ -1535,6 +1546,7 @@ namespace TitleBlock
 						Path.GetFileName(uri).Replace("&space;", " ") + ".tbproj", null))
 					{
 						Program.microstation.MessageCenter.AddMessage("Failed to create a new project (ModifyDocument).", "", MsdMessageCenterPriority.msdMessageCenterPriorityError, false);
+						PwBridge.FreeAADOC_Item(aadocItem);
 						return false;
 					}
 					if (!TryGetUri())
@@ -1544,6 +1556,7 @@ namespace TitleBlock
 					if (!uri.EndsWith(".tbproj"))
 					{
 						Program.microstation.MessageCenter.AddMessage("Failed to create a new project (Modify ineffective).", "", MsdMessageCenterPriority.msdMessageCenterPriorityError, false);
+						PwBridge.FreeAADOC_Item(aadocItem);
 						return false;
 					}
 				}
@@ -1564,6 +1577,7 @@ namespace TitleBlock
 				if (!ProjectManagement.TryLoadActiveProjectFromFileSpec())
 				{
 					Program.microstation.MessageCenter.AddMessage("Failed to create a new project (TryLoadProjectFromFileSpec).", "", MsdMessageCenterPriority.msdMessageCenterPriorityError, false);
+					return false;
 				}
 			}
 			catch (Exception ex)
@@ -1701,6 +1715,7 @@ namespace TitleBlock
 				string errorMsg = "Exception thrown in OpenProject_ProjectWise: " + ex.Message;
 				Program.microstation.MessageCenter.AddMessage(errorMsg, "", MsdMessageCenterPriority.msdMessageCenterPriorityError, true);
 				Program.LogEx(ex);
+				return false;
 			}
 			return true;
 		}
@@ -2057,9 +2072,8 @@ namespace TitleBlock
 				}
 				foreach (IDgnECInstance dgnECInstance in instances)
 				{
-					// The element id from the row is matched as a substring of the instance's id
-					// text, not compared for equality.
-					if (dgnECInstance.Element.ElementId.ToString().Contains(lastSynch))
+					// The element id from the row must equal the instance's id text.
+					if (dgnECInstance.Element.ElementId.ToString().Equals(lastSynch))
 					{
 						// Columns 2 up to Count-3 are written as custom properties; the last two
 						// (sheet name and number) are not. With 10 columns, i runs 2 to 7: column

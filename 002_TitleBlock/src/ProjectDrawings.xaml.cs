@@ -107,7 +107,8 @@ namespace TitleBlock
 
         private void CustomWindowHeader_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+                DragMove();
         }
 
         private void ButtonClose_Click(object sender, RoutedEventArgs e)
@@ -372,13 +373,14 @@ namespace TitleBlock
                             file = ECDataUtilities.OpenDgnFile(projDgn.LocalPath, DgnFileOpenMode.ReadOnly);
                         }
 
-                        // The dispose action sets the entry's status and releases a non-active
-                        // file, and frees the ProjectWise copy, even when reading throws. The
-                        // exception still ends the whole run in Extract.
+                        // The dispose action sets the entry's status (Error when reading throws),
+                        // releases a non-active file and frees the ProjectWise copy, even when
+                        // reading throws. The exception still ends the whole run in Extract.
+                        var isRead = false;
                         using (var onDispose = ActionsOnDispose.Create(
                             () =>
                             {
-                                if (fileErrors.Count != 0)
+                                if (fileErrors.Count != 0 || !isRead)
                                 {
                                     allFileErrors.AddRange(fileErrors);
                                     entry.Status = ProjectStatuses.Error;
@@ -449,25 +451,27 @@ namespace TitleBlock
                                             // the first is kept. Later rows must list the same
                                             // properties in the same order to line up with it.
                                             string gridHeader = $"File,Model,";
-                                            string gridRow = $"{entry.Path},";
-                                            gridRow += $"{rootModel.ModelName},";
+                                            // Values are quoted, so a comma in one stays in its
+                                            // column.
+                                            string gridRow = $"{CSVUtilities.QuoteValue(entry.Path)},";
+                                            gridRow += $"{CSVUtilities.QuoteValue(rootModel.ModelName)},";
 
                                             foreach (IECPropertyValue propertyValue in titleBlockInstance)
                                             {
-                                                gridRow += propertyValue.StringValue + ",";
+                                                gridRow += CSVUtilities.QuoteValue(propertyValue.StringValue) + ",";
                                                 gridHeader += propertyValue.Property.Name + ",";
                                             }
                                             gridRow += (titleBlockInstance).Element.ElementId.ToString() + ",";
                                             ModelInfo modelInfo = rootModel.GetModelInfo();
-                                            gridRow += modelInfo.Description + ",";
-                                            gridRow += modelInfo.DefaultRefLogical + ",";
+                                            gridRow += CSVUtilities.QuoteValue(modelInfo.Description) + ",";
+                                            gridRow += CSVUtilities.QuoteValue(modelInfo.DefaultRefLogical) + ",";
                                             // Every row ends with five fixed columns. Non-sheet
                                             // models fill the last two with NA. Example:
-                                            // "a.dgn,Default,<values>,1234,desc,logical,NA,NA".
+                                            // "a.dgn","Default",<values>,1234,"desc","logical",NA,NA.
                                             if (modelInfo.ModelType == DgnModelType.Sheet)
                                             {
                                                 SheetDefinition sheetDefinition = modelInfo.GetSheetDefinition();
-                                                gridRow += sheetDefinition.SheetName + ",";
+                                                gridRow += CSVUtilities.QuoteValue(sheetDefinition.SheetName) + ",";
                                                 gridRow += sheetDefinition.SheetNumber.ToString();
                                             }
                                             else
@@ -496,17 +500,19 @@ namespace TitleBlock
                                     }
                                 }
                             }
+                            isRead = true;
                         }
                     }
                 }
             }
 
             // Runs for every entry that was Extracted when the window opened or by an earlier
-            // run, whether or not it was selected this run.
+            // run, whether or not it was selected this run; one that failed this run keeps its
+            // rows.
             foreach (var entry in ProjectFileEntries)
             {
                 var isFileAlreadyExtracted = ExistingProjectFileEntries.FirstOrDefault(x => x.Path.Equals(entry.Path));
-                if(isFileAlreadyExtracted != null)
+                if(isFileAlreadyExtracted != null && entry.Status == ProjectStatuses.Extracted)
                 {
                     RemoveEntryFromProjectFile(isFileAlreadyExtracted.Path);
                 }

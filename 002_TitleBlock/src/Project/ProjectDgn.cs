@@ -38,7 +38,10 @@ namespace TitleBlock.Project
                 ProjectCommon.CheckOut(sourcePath, out var outLocalPath);
 
                 if(!outLocalPath.ToLower().EndsWith(".dgn"))
+                {
+                    ProjectCommon.TryFree(sourcePath);
                     throw new Exception("Local path of checked out file is not a DGN.");
+                }
 
                 SourcePath = sourcePath;
                 LocalPath  = outLocalPath;

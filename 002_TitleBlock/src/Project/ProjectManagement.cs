@@ -68,7 +68,7 @@ namespace TitleBlock.Project
 
         public static TitleBlockProjectData GetActiveProjectBackupData()
         {
-            return ActiveProject.Data;
+            return ActiveProjectBackup.Data;
         }
 
         public static ProjectTable GetActiveProjectTable()

@@ -129,13 +129,13 @@ namespace TitleBlock.Project
                 Fields.Add(field);
             }
 
-            // Grows existing fields to the table's row count; the cast throws if a new cell is
-            // DBNull, so the pass below then rewrites every cell anyway.
+            // Grows existing fields to the table's row count, a DBNull cell as null; the pass
+            // below then rewrites every cell anyway.
             for (int i = 0; i < Fields.Count; ++i)
             {
                 for (int j = Fields[i].Values.Count; j < dataTable.Rows.Count; ++j)
                 {
-                    Fields[i].Values.Add((string)dataTable.Rows[j].ItemArray[i]);
+                    Fields[i].Values.Add(dataTable.Rows[j].ItemArray[i] as string);
                 }
             }
 

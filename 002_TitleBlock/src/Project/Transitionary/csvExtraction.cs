@@ -51,7 +51,7 @@ namespace TitleBlock.Project.Transitionary
             for (int i = 1; i < lineList.Count; ++i)
             {
                 List<string> row = new List<string>();
-                string[] values = lineList[i].Split(',');
+                string[] values = CSVUtilities.SplitLine(lineList[i]);
 
                 if (values.Length > csv.Fields.Count) { throw new Exception("Row has more columns than there are fields"); }
 

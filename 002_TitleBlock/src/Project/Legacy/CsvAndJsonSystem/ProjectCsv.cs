@@ -187,7 +187,7 @@ namespace TitleBlock.Project.Legacy.CsvAndJsonSystem
             for (int i = 1; i < lineList.Count; ++i)
             {
                 List<string> row = new List<string>();
-                string[] values = lineList[i].Split(',');
+                string[] values = CSVUtilities.SplitLine(lineList[i]);
 
                 // Short rows are allowed and padded with nulls below, so every row has exactly
                 // FieldCount cells.
@@ -281,11 +281,11 @@ namespace TitleBlock.Project.Legacy.CsvAndJsonSystem
                 }
                 else if (GetMode() == ProjectMode.Type.FileSystem)
                 {
-                    // On disk the JSON is created by file name only, relative to the working
-                    // directory, and an empty file is populated in memory but not written here.
-                    File.Create(desiredPath).Close();
+                    // On disk the JSON is created beside the CSV, then populated and written.
+                    File.Create(Path.Combine(Path.GetDirectoryName(SourcePath), desiredPath)).Close();
                     json = new ProjectJson(this);
                     PopulateEmptyJson(json);
+                    json.Write();
                 }
                 return json;
             }
@@ -391,7 +391,10 @@ namespace TitleBlock.Project.Legacy.CsvAndJsonSystem
             if (!IsValid) { return true; }
             if (GetMode() != ProjectMode.Type.ProjectWise) { return true; }
 
-            List<string> fileNames = GetFileNamesFromDataTable(ToDataTable());
+            // An empty CSV, or one without a File column, has no files to check in.
+            DataTable csvTable = ToDataTable();
+            if (csvTable == null || !csvTable.Columns.Contains("File")) { return true; }
+            List<string> fileNames = GetFileNamesFromDataTable(csvTable);
             StringBuilder failureStr = new StringBuilder();
             foreach (var file in fileNames)
             {

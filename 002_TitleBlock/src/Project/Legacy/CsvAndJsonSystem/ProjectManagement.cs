@@ -151,19 +151,19 @@ namespace TitleBlock.Project.Legacy.CsvAndJsonSystem {
         /// </summary>
         public static bool TryCloseCurrentProject(bool checkIn) {
             var hasError                                              = false;
-            // Each failure appends to the previous message, so the final LastExceptionMessage
-            // lists every failed step, one per line.
+            // Each failure appends to the previous failure's message, so the final
+            // LastExceptionMessage lists every failed step, one per line.
             bool FalseWithError(string msg) { LastExceptionMessage    = msg; hasError = true; return false; }
             if (IsCsvValid()) {
                 // Check-in happens only for ProjectWise projects and only when requested;
                 // file-system projects just get dropped.
                 if (checkIn && ProjectManagement.projCsvMgmt.projCsv.GetMode() == ProjectMode.Type.ProjectWise) {
                     if (!ProjectManagement.projCsvMgmt.projCsv.TryCheckIn()) { FalseWithError("Failed to check-in project CSV."); }
-                    if (!ProjectManagement.projCsvMgmt.projJson.TryCheckIn()) { FalseWithError(LastExceptionMessage + "\nFailed to check-in project JSON."); }
+                    if (!ProjectManagement.projCsvMgmt.projJson.TryCheckIn()) { FalseWithError((hasError ? LastExceptionMessage + "\n" : "") + "Failed to check-in project JSON."); }
                     // Backup check-in failures are logged but do not make the close return false.
                     if (IsCsvBackupValid() && !ProjectManagement.projCsvMgmt.projCsvBkp.TryCheckIn()) { TitleBlock.Program.Log("Failed to check-in CSV backup: " + ProjectManagement.projCsvMgmt.projCsvBkp.SourcePath); }
                     if (IsJsonBackupValid() && !ProjectManagement.projCsvMgmt.projJsonBkp.TryCheckIn()) { TitleBlock.Program.Log("Failed to check-in JSON backup: " + ProjectManagement.projCsvMgmt.projJsonBkp.SourcePath); }
-                    if (!ProjectManagement.projCsvMgmt.projCsv.TryCheckInOfFileColumn()) { FalseWithError(LastExceptionMessage + "\nFailed to check-in files in the CSV File column."); }
+                    if (!ProjectManagement.projCsvMgmt.projCsv.TryCheckInOfFileColumn()) { FalseWithError((hasError ? LastExceptionMessage + "\n" : "") + "Failed to check-in files in the CSV File column."); }
                 }
             }
             ProjectManagement.projCsvMgmt.projCsv                     = null;
