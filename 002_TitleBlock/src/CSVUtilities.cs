@@ -101,7 +101,7 @@ namespace TitleBlock
                     {
                         // Each field is quoted and inner quotes are doubled: a"b becomes "a""b".
                         // DBNull is written as "".
-                        var fields = row.ItemArray.Select(field => "\"" + field.ToString().Replace("\"", "\"\"") + "\"");
+                        var fields = row.ItemArray.Select(field => QuoteValue(field.ToString()));
                         sb.AppendLine(string.Join(",", fields));
                     }
 
