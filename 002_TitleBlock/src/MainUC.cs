@@ -1500,13 +1500,13 @@ namespace TitleBlock
 				string projectTemplatePath = Path.Combine(ApplicationFolders.AppExecutable, "project.tbproj");
 
 				// Get the path and document ID of the database
-				var microsoftRepositoryId = -1;
-				var aadocItemId = -1;
+				var projectId = -1;
+				var documentId = -1;
 				// Create reference to a mutable string, initialized to the template name
 				StringBuilder modifiedURI = new StringBuilder();
 				modifiedURI.Append(projectTemplatePath);
 
-				PwBridge.DialogReturnCode result = PwBridge.CreateDocumentWithDialogV2(ref modifiedURI, ref microsoftRepositoryId, ref aadocItemId);
+				PwBridge.DialogReturnCode result = PwBridge.CreateDocumentWithDialogV2(ref modifiedURI, ref projectId, ref documentId);
 				// Handle failure
 				if (result == PwBridge.DialogReturnCode.Abort || result == PwBridge.DialogReturnCode.Cancel)
 				{
@@ -1533,7 +1533,7 @@ namespace TitleBlock
 					return true;
 				}
 				aadocItem = new IntPtr();
-				PwBridge.AllocateAADOC_Item(aadocItemId, microsoftRepositoryId, ref aadocItem);
+				PwBridge.AllocateAADOC_Item(documentId, projectId, ref aadocItem);
 				if (!TryGetUri())
 				{
 					return false;
@@ -1542,7 +1542,7 @@ namespace TitleBlock
 				// and the URI is read again. The second check catches a rename that had no effect.
 				if (!uri.EndsWith(".tbproj"))
 				{
-					if (!PwBridge.ModifyDocument(microsoftRepositoryId, aadocItemId, null,
+					if (!PwBridge.ModifyDocument(projectId, documentId, null,
 						Path.GetFileName(uri).Replace("&space;", " ") + ".tbproj", null))
 					{
 						Program.microstation.MessageCenter.AddMessage("Failed to create a new project (ModifyDocument).", "", MsdMessageCenterPriority.msdMessageCenterPriorityError, false);
@@ -1671,8 +1671,8 @@ namespace TitleBlock
 		{
 			try
 			{
-				int doc_id = 0;
-				int repo = 0;
+				int documentId = 0;
+				int projectId = 0;
 
 				bool failedToLoad = true;
 				// Keeps asking until a document loads as a valid project or the user cancels the
@@ -1681,7 +1681,7 @@ namespace TitleBlock
 				{
 					failedToLoad = false;
 
-					if (!PwBridge.SelectDocumentWithDialog(default, ref doc_id, ref repo))
+					if (!PwBridge.SelectDocumentWithDialog(default, ref documentId, ref projectId))
 					{
 						return false;
 					}
@@ -1689,7 +1689,7 @@ namespace TitleBlock
 					{
 						IntPtr aadocItem;
 						aadocItem = new IntPtr();
-						PwBridge.AllocateAADOC_Item(doc_id, repo, ref aadocItem);
+						PwBridge.AllocateAADOC_Item(documentId, projectId, ref aadocItem);
 						string uri;
 						PwBridge.GetURIFromDocument(aadocItem, out uri);
 						PwBridge.FreeAADOC_Item(aadocItem);
@@ -1808,11 +1808,11 @@ namespace TitleBlock
 			}
 
 			bool bSuccess;
-			// Document and repository ids are recovered from the project's source URI.
-			bSuccess = ProjectCommon.TryGetDocumentIdsFromUri(ProjectManagement.GetActiveProject().SourcePath, out int doc_id, out int repo);
+			// Project and document ids are recovered from the project's source URI.
+			bSuccess = ProjectCommon.TryGetDocumentIdsFromUri(ProjectManagement.GetActiveProject().SourcePath, out int projectId, out int documentId);
 			if (bSuccess)
 			{
-				bSuccess = PwBridge.RefreshDocumentServerCopy(doc_id, repo);
+				bSuccess = PwBridge.RefreshDocumentServerCopy(projectId, documentId);
 			}
 			if (!bSuccess)
 			{
