@@ -4,7 +4,6 @@ using Bentley.ECObjects.Instance;
 using Bentley.ECObjects.Schema;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET;
-using Bentley.MstnPlatformNET.GUI;
 using Bentley.MstnPlatformNET.WPF;
 using pwbridge.net;
 using System;
@@ -144,7 +143,7 @@ namespace TitleBlock
 
 			this.Show();
 			wpfInteropHelper = new WPFInteropHelper(this);
-			((GuiInteropHelper)(object)wpfInteropHelper).Attach(Program.App, true, "TitleBlock");
+			wpfInteropHelper.Attach(Program.App, true, "TitleBlock");
 
 			// Reopens the project from the saved file spec. PendingChanges still set at this point
 			// means the last session did not close through ButtonClose_Click, which clears it.
@@ -178,8 +177,8 @@ namespace TitleBlock
 
 			UpdateReadOnlyBindings();
 
-			Version version1 = Assembly.GetExecutingAssembly().GetName().Version;
-			versionLabel.Content = string.Format($"Title Block - {version1.Major}.{version1.Minor}.{version1.Build}");
+			Version version = Assembly.GetExecutingAssembly().GetName().Version;
+			versionLabel.Content = $"Title Block - {version.Major}.{version.Minor}.{version.Build}";
 
 			isInitialized = true;
 		}
@@ -209,8 +208,6 @@ namespace TitleBlock
 			{
 				if (ProjectManagement.IsActiveProjectBackupValid())
 				{
-					TitleBlockProjectFile backupFile = ProjectManagement.GetActiveProjectBackup();
-
 					TitleBlockProjectData.WriteToFile(ProjectManagement.GetActiveProject().LocalPath, ProjectManagement.GetActiveProjectBackup().Data);
 
 					if (ProjectManagement.TryLoadActiveProjectFromFileSpec())
@@ -218,9 +215,6 @@ namespace TitleBlock
 						TitleBlockProjectFile activeProject = ProjectManagement.GetActiveProject();
 						activeProject.Data.PendingChanges = false;
 						ProjectManagement.WriteActiveProject();
-
-						TitleBlockProjectData data = activeProject.Data;
-						ProjectTable table = data.GetActiveTable();
 					}
 				}
 			}
@@ -355,9 +349,7 @@ namespace TitleBlock
 					return;
 				}
 
-				DataTable myDataTable = dataTable;
-
-				dgvSheet.ItemsSource = myDataTable.DefaultView;
+				dgvSheet.ItemsSource = dataTable.DefaultView;
 				dgvSheet.SelectionUnit = DataGridSelectionUnit.Cell;
 
 				foreach (DataGridColumn column in dgvSheet.Columns)
@@ -408,7 +400,7 @@ namespace TitleBlock
 
 				string[] strRow = dTable.Rows[row.GetIndex()].ItemArray.Select(x => x.ToString()).ToArray();
 				string docFile = strRow[0];//0
-				string modelName = strRow[1].ToString();//1
+				string modelName = strRow[1];//1
 
 				TitleBlock.Project.ProjectDgn projectFile = new TitleBlock.Project.ProjectDgn(docFile);
 				if (!projectFile.IsValid)
@@ -584,8 +576,8 @@ namespace TitleBlock
 
 		private void UI_Closed(object sender, EventArgs e)
 		{
-			((GuiInteropHelper)(object)wpfInteropHelper).Detach();
-			((GuiInteropHelper)(object)wpfInteropHelper).Dispose();
+			wpfInteropHelper.Detach();
+			wpfInteropHelper.Dispose();
 		}
 
 		#region Cell data modification
@@ -612,7 +604,6 @@ namespace TitleBlock
 		void WriteModifiedCellToBackupFiles(int row, int col, string editText)
 		{
 			TitleBlockProjectFile activeProj = ProjectManagement.GetActiveProject();
-			string BackupPath = activeProj.SourcePath + ProjectCommon.BackupFileExtension;
 			TitleBlockProjectFile backupProj = new TitleBlockProjectFile(
 				activeProj.SourcePath + ProjectCommon.BackupFileExtension,
 				new ProjectFileParameters() { FileTypeExtensionRequired = false, CreateDocumentIfDoesNotExist = true });
@@ -2001,7 +1992,7 @@ namespace TitleBlock
 				// Columns are read by position: 0 is the file, 1 the model, and the last five are
 				// element id, description, logical name, sheet name and sheet number. Adding or
 				// reordering columns at either end shifts what is read here.
-				string lastSynch = strRow[strRow.Count() - 5];
+				string elementId = strRow[strRow.Count() - 5];
 
 				TitleBlock.Project.ProjectDgn projectFile = new TitleBlock.Project.ProjectDgn(docFile);
 				if (!projectFile.IsValid)
@@ -2030,7 +2021,7 @@ namespace TitleBlock
 
 				string SheetDescription = strRow[strRow.Count() - 4];
 				string lLabel = strRow[strRow.Count() - 3];
-				ModelInfo modelInfo = ((DgnModelRef)model).GetModelInfo();
+				ModelInfo modelInfo = model.GetModelInfo();
 				if (modelInfo != null)
 				{
 					modelInfo.Description = SheetDescription;
@@ -2073,7 +2064,7 @@ namespace TitleBlock
 				foreach (IDgnECInstance dgnECInstance in instances)
 				{
 					// The element id from the row must equal the instance's id text.
-					if (dgnECInstance.Element.ElementId.ToString().Equals(lastSynch))
+					if (dgnECInstance.Element.ElementId.ToString().Equals(elementId))
 					{
 						// Columns 2 up to Count-3 are written as custom properties; the last two
 						// (sheet name and number) are not. With 10 columns, i runs 2 to 7: column
