@@ -461,7 +461,7 @@ namespace TitleBlock
                                                 gridRow += CSVUtilities.QuoteValue(propertyValue.StringValue) + ",";
                                                 gridHeader += propertyValue.Property.Name + ",";
                                             }
-                                            gridRow += (titleBlockInstance).Element.ElementId.ToString() + ",";
+                                            gridRow += titleBlockInstance.Element.ElementId.ToString() + ",";
                                             ModelInfo modelInfo = rootModel.GetModelInfo();
                                             gridRow += CSVUtilities.QuoteValue(modelInfo.Description) + ",";
                                             gridRow += CSVUtilities.QuoteValue(modelInfo.DefaultRefLogical) + ",";
@@ -511,10 +511,10 @@ namespace TitleBlock
             // rows.
             foreach (var entry in ProjectFileEntries)
             {
-                var isFileAlreadyExtracted = ExistingProjectFileEntries.FirstOrDefault(x => x.Path.Equals(entry.Path));
-                if(isFileAlreadyExtracted != null && entry.Status == ProjectStatuses.Extracted)
+                var existingEntry = ExistingProjectFileEntries.FirstOrDefault(x => x.Path.Equals(entry.Path));
+                if(existingEntry != null && entry.Status == ProjectStatuses.Extracted)
                 {
-                    RemoveEntryFromProjectFile(isFileAlreadyExtracted.Path);
+                    RemoveEntryFromProjectFile(existingEntry.Path);
                 }
             }
 
