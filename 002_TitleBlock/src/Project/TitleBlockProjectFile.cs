@@ -48,7 +48,7 @@ namespace TitleBlock.Project
         {
             try
             {
-                IntPtr urlMonikers = new IntPtr(), monikers = new IntPtr(), monikerGuid = new IntPtr();
+                IntPtr urlMonikers = new IntPtr(), moniker = new IntPtr(), monikerGuid = new IntPtr();
                 StringBuilder localFilePathSB = new StringBuilder(256);
 
                 // Already have encoded characters issue
@@ -82,10 +82,10 @@ namespace TitleBlock.Project
                     throw new Exception("Failed to get moniker from URI of " + sourcePath);
                 }
 
-                PwBridge.AccessArrayMoniker(urlMonikers, 0, ref monikers);
+                PwBridge.AccessArrayMoniker(urlMonikers, 0, ref moniker);
 
                 // Get GUID from moniker
-                if (!PwBridge.Guid.GetDocumentGuidFromMoniker(monikers, ref monikerGuid))
+                if (!PwBridge.Guid.GetDocumentGuidFromMoniker(moniker, ref monikerGuid))
                 {
                     throw new Exception("Failed to get GUID from moniker with URI of " + sourcePath);
                 }

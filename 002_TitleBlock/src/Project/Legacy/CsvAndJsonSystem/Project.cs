@@ -74,14 +74,14 @@ namespace TitleBlock.Project.Legacy.CsvAndJsonSystem {
             try {
                 // The native handles start as zero and are filled in by the bridge calls in order:
                 // URI to moniker array, first moniker, document GUID, then checkout.
-                IntPtr arrayMonikerBase                              = default(IntPtr);
-                IntPtr monikerArray                                  = default(IntPtr);
+                IntPtr monikers                                      = default(IntPtr);
+                IntPtr moniker                                       = default(IntPtr);
                 IntPtr guid                                          = default(IntPtr);
                 // The checkout writes the local copy's path into this buffer.
                 StringBuilder buffer                                 = new StringBuilder(256);
-                if (!PwBridge.StringsToMonikers(new string[] { sourcePath }, ref arrayMonikerBase)) { throw new System.Exception("Failed to get moniker from URI of " + sourcePath); }
-                PwBridge.AccessArrayMoniker(arrayMonikerBase, 0, ref monikerArray);
-                if (!PwBridge.Guid.GetDocumentGuidFromMoniker(monikerArray, ref guid))              { throw new System.Exception("Failed to get GUID from moniker with URI of " + sourcePath); }
+                if (!PwBridge.StringsToMonikers(new string[] { sourcePath }, ref monikers))         { throw new System.Exception("Failed to get moniker from URI of " + sourcePath); }
+                PwBridge.AccessArrayMoniker(monikers, 0, ref moniker);
+                if (!PwBridge.Guid.GetDocumentGuidFromMoniker(moniker, ref guid))                   { throw new System.Exception("Failed to get GUID from moniker with URI of " + sourcePath); }
                 if (!PwBridge.Guid.DocumentCheckOut(guid, null, ref buffer))                        { throw new System.Exception("Failed to check out document with URI of " + sourcePath); }
                 // Data is read from the checked-out local copy, while SourcePath keeps the
                 // ProjectWise URI; Write goes to LocalPath.

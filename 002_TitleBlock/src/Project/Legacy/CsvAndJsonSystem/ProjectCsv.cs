@@ -49,7 +49,7 @@ namespace TitleBlock.Project.Legacy.CsvAndJsonSystem
         {
             try
             {
-                IntPtr urlMonikers = new IntPtr(), monikers = new IntPtr(), monikerGuid = new IntPtr();
+                IntPtr urlMonikers = new IntPtr(), moniker = new IntPtr(), monikerGuid = new IntPtr();
                 StringBuilder localFilePathSB = new StringBuilder(256);
 
                 if (!ProjectCommon.TryGetProjectIdOfFileDirectory(sourcePath, out int projId))
@@ -77,10 +77,10 @@ namespace TitleBlock.Project.Legacy.CsvAndJsonSystem
                     throw new Exception("Failed to get moniker from URI of " + sourcePath);
                 }
 
-                PwBridge.AccessArrayMoniker(urlMonikers, 0, ref monikers);
+                PwBridge.AccessArrayMoniker(urlMonikers, 0, ref moniker);
 
                 // Get GUID from moniker
-                if (!PwBridge.Guid.GetDocumentGuidFromMoniker(monikers, ref monikerGuid))
+                if (!PwBridge.Guid.GetDocumentGuidFromMoniker(moniker, ref monikerGuid))
                 {
                     throw new Exception("Failed to get GUID from moniker with URI of " + sourcePath);
                 }
