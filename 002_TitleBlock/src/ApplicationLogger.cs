@@ -17,7 +17,7 @@ namespace TitleBlock
         /// Paths are built by plain string concatenation, which is why organizationName has to
         /// carry its own backslash: "\Org" gives "...\Roaming\Org\Logger".
         /// </summary>
-        private string SignsAppLoggerFolder => AppDataFolderPath + organizationName + "\\Logger";
+        private string LoggerFolder => AppDataFolderPath + organizationName + "\\Logger";
 
         /// <summary>
         /// Constructor. Parameter logFileName must have a foler separator slash "\" else an exception is thrown.
@@ -43,7 +43,7 @@ namespace TitleBlock
             // The organization folder is created before its Logger subfolder, in that order. A
             // failure here is only printed to the console and does not stop construction.
             CreateNewFolder(AppDataFolderPath + this.organizationName); // create organization name in the AppData
-            CreateNewFolder(SignsAppLoggerFolder); // cretae logger sub-folder
+            CreateNewFolder(LoggerFolder); // cretae logger sub-folder
         }
         /// <summary>
         /// Returns false instead of throwing on any failure. An existing folder counts as success.
@@ -95,7 +95,7 @@ namespace TitleBlock
         {
             // Opens, appends and closes the file on every call, so the file always exists after
             // the first write, but each line costs a file open.
-            using (StreamWriter sw = File.AppendText(SignsAppLoggerFolder + logFileName))
+            using (StreamWriter sw = File.AppendText(LoggerFolder + logFileName))
             {
                 sw.WriteLine(s);
             }

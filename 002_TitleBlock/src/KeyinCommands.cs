@@ -7,7 +7,7 @@ namespace TitleBlock
         /// <summary>
         /// Key-in entry point. The argument is ignored, and each call creates a new MainUC.
         /// </summary>
-        public static void LoadTitleBlock(string uparsed)
+        public static void LoadTitleBlock(string unparsed)
         {
             Program.App.LoadMain();
         }
