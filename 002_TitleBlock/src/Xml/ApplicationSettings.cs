@@ -11,7 +11,7 @@ namespace TitleBlock.Xml {
 
         private List<ApplicationSettingsSchema> schemaField;
 
-        private List<ApplicationSettingsGARTATORSectionNames> sectionName;
+        private List<ApplicationSettingsGARTATORSectionNames> gARTATORSectionNamesField;
 
 
         private ApplicationSettingsHelpFileName helpFileNameField;
@@ -56,10 +56,10 @@ namespace TitleBlock.Xml {
         [System.Xml.Serialization.XmlElementAttribute("GARTATORSectionNames")]
         public List<ApplicationSettingsGARTATORSectionNames> GARTATORSectionNames {
             get {
-                return this.sectionName;
+                return this.gARTATORSectionNamesField;
             }
             set {
-                this.sectionName = value;
+                this.gARTATORSectionNamesField = value;
             }
         }
     }
