@@ -109,9 +109,7 @@ namespace TitleBlock
             {
                 scope = FindInstancesScope.CreateScope(dgnFile, scopeOptions);
             }
-            var xeSchema = DgnECManager.Manager.LocateSchemaInScope(scope, schemaname, 1, 0, SchemaMatchType.LatestCompatible);
-
-            return xeSchema;
+            return DgnECManager.Manager.LocateSchemaInScope(scope, schemaname, 1, 0, SchemaMatchType.LatestCompatible);
         }
 
         //get schema, and all classesName
