@@ -143,11 +143,11 @@ namespace pwbridge.net
 
         public static int GetApplicationIdForNOTEFiles()
         {
-            int appIdOut = PwFunctions.PWGetApplicationIdForNOTEFiles();
-            if (appIdOut == 0)
-                PwFunctions.PWCreateApplication(ref appIdOut, "inp");
+            int appIdInp = PwFunctions.PWGetApplicationIdForNOTEFiles();
+            if (appIdInp == 0)
+                PwFunctions.PWCreateApplication(ref appIdInp, "inp");
 
-            return appIdOut;
+            return appIdInp;
         }
 
         public static bool DocumentExists(String projectNamePath, String name)
